@@ -42,11 +42,7 @@ public partial class App : Application
                 StartMinimizedTray = true;
         }
 
+        // StartupUri creates MainWindow after this returns; its constructor applies the tray option.
         base.OnStartup(e);
-        if (StartMinimizedTray && MainWindow is { } win)
-        {
-            win.WindowState = WindowState.Minimized;
-            win.ShowInTaskbar = false;
-        }
     }
 }

@@ -192,6 +192,13 @@ public partial class MainWindow : Window
         _pollTimer.Tick += PollTimer_Tick;
         _pollTimer.Start();
 
+        // --tray / --minimized, read by App.OnStartup before this window exists.
+        if (App.StartMinimizedTray)
+        {
+            WindowState = WindowState.Minimized;
+            ShowInTaskbar = false;
+        }
+
         // Command line options: --width N, --hil, --hil-board N, --tab N,
         // --screenshot <file> (saves a PNG of the rendered window after it opens).
         var args = Environment.GetCommandLineArgs();
