@@ -278,7 +278,7 @@ namespace DynamoStudio.Services
                 hil.StepVirtualCabinet(0, 0, 0, 0, 0, false, false, false, false, false, false, false, false, false, false, false, true, 1, false, false, false, false, false, false, false, false, false, false, false, 60, state);
                 // The measured hsync is in tenths of kHz, so 31500 Hz reads as 315 against a floor
                 // of 310.
-                if (hil.LastCrtVideoEnabled || hil.LastMeasuredHsyncX10 < 310 || !hil.LastAudioAmpUnmuted)
+                if (hil.LastCrtVideoEnabled || hil.LastMeasuredHsyncX10 < 310 || hil.LastAudioAmpUnmuted)
                     throw new InvalidOperationException($"31.5kHz BIOS should be muted by Sync-Guard: crtEn={hil.LastCrtVideoEnabled} hsyncX10={hil.LastMeasuredHsyncX10} amp={hil.LastAudioAmpUnmuted}");
 
                 // Case B: 15.7 kHz CGA game start -> Enable THS7374 DAC & Audio Sweetener, Unmute amp
