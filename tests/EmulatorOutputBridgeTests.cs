@@ -7,6 +7,10 @@ using System.Threading.Tasks;
 using DynamoStudio.Services;
 using Xunit;
 
+// The self-test gives the bridge 60 ms per step, and these tests block pool threads while they
+// wait, so no two tests run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DynamoStudio.Tests;
 
 public class EmulatorOutputBridgeTests
@@ -48,6 +52,45 @@ public class EmulatorOutputBridgeTests
         }
         finally
         {
+            listener.Stop();
+        }
+    }
+
+    [Fact]
+    public async Task ClearsOutputsOnLinkErrorAndListensOnceTheUdpPortFrees()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int tcpPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+        // The UDP port is still held, as after a quick restart, when the bridge starts.
+        var holder = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        int udpPort = ((IPEndPoint)holder.Client.LocalEndPoint!).Port;
+
+        var telemetry = new BlockingCollection<(ushort Lamps, byte Shaker, byte Ffb)>();
+        using var bridge = new EmulatorOutputBridge();
+        bridge.OnTelemetryEvent += (lamps, shaker, ffb, _) => telemetry.Add((lamps, shaker, ffb));
+        try
+        {
+            bridge.Start("127.0.0.1", tcpPort, udpPort);
+            using (var client = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(5)))
+            {
+                client.GetStream().Write(Encoding.ASCII.GetBytes("mame_start = outrun\rStart_lamp = 1\r"));
+                WaitFor(telemetry, e => e == (1, 0, 0));
+                // A reset instead of an orderly close.
+                client.Client.LingerState = new LingerOption(true, 0);
+                client.Client.Close();
+            }
+            WaitFor(telemetry, e => e == (0, 0, 0));
+            Assert.Equal(0, bridge.CurrentLampMask);
+
+            holder.Dispose();
+            using var udp = new UdpClient();
+            byte[] drive = Encoding.ASCII.GetBytes("RawDrive=0x40");
+            WaitFor(telemetry, e => e.Ffb == 0x40, () => udp.Send(drive, drive.Length, "127.0.0.1", udpPort));
+        }
+        finally
+        {
+            holder.Dispose();
             listener.Stop();
         }
     }

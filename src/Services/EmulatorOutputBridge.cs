@@ -98,12 +98,14 @@ public sealed partial class EmulatorOutputBridge : IDisposable
 
         while (!ct.IsCancellationRequested)
         {
+            bool connected = false;
             try
             {
                 using var tcp = new TcpClient { NoDelay = true };
                 // A failed or refused connect lands in the catch, which waits 1500 ms before
                 // retrying. Cancelling during that wait ends the loop.
                 await tcp.ConnectAsync(host, port, ct).ConfigureAwait(false);
+                connected = true;
                 StatusText = $"Connected to MAME / Supermodel ({host}:{port})";
 
                 var stream = tcp.GetStream();
@@ -155,6 +157,12 @@ public sealed partial class EmulatorOutputBridge : IDisposable
             }
             catch
             {
+                // A link dropped by a socket error clears the outputs as an orderly close does.
+                if (connected && !ct.IsCancellationRequested)
+                {
+                    ResetOutputs("TCP Disconnected (All Outputs Safe-Off)");
+                    StatusText = $"Waiting for MAME / Supermodel ({host}:{port})...";
+                }
                 // Reconnect with backoff
                 try { await Task.Delay(1500, ct).ConfigureAwait(false); } catch { break; }
             }
@@ -163,28 +171,31 @@ public sealed partial class EmulatorOutputBridge : IDisposable
 
     private async Task RunUdpListenerAsync(int port, CancellationToken ct)
     {
-        try
+        while (!ct.IsCancellationRequested)
         {
-            // Bound to loopback only. A bind failure, socket error or cancellation ends this
-            // listener until Start runs again.
-            using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-            while (!ct.IsCancellationRequested)
+            try
             {
-                UdpReceiveResult result = await udp.ReceiveAsync(ct).ConfigureAwait(false);
-                // Each datagram is decoded as one ASCII batch; commands never span datagrams.
-                string raw = Encoding.ASCII.GetString(result.Buffer).Trim();
-                
-                // Commands can be batched in one UDP packet separated by ';' or '\n'
-                string[] lines = raw.Split(new[] { '\r', '\n', ';' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string line in lines)
+                // Bound to loopback only. A bind failure or socket error binds again after 1500 ms;
+                // cancellation ends the loop.
+                using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+                while (!ct.IsCancellationRequested)
                 {
-                    ProcessKeyValueLine(line.Trim(), "UDP");
+                    UdpReceiveResult result = await udp.ReceiveAsync(ct).ConfigureAwait(false);
+                    // Each datagram is decoded as one ASCII batch; commands never span datagrams.
+                    string raw = Encoding.ASCII.GetString(result.Buffer).Trim();
+                
+                    // Commands can be batched in one UDP packet separated by ';' or '\n'
+                    string[] lines = raw.Split(new[] { '\r', '\n', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (string line in lines)
+                    {
+                        ProcessKeyValueLine(line.Trim(), "UDP");
+                    }
                 }
             }
-        }
-        catch
-        {
-            // Stop loop on cancel or socket error
+            catch
+            {
+                try { await Task.Delay(1500, ct).ConfigureAwait(false); } catch { break; }
+            }
         }
     }
 
