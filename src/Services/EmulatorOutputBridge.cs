@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -98,14 +99,12 @@ public sealed partial class EmulatorOutputBridge : IDisposable
 
         while (!ct.IsCancellationRequested)
         {
-            bool connected = false;
             try
             {
                 using var tcp = new TcpClient { NoDelay = true };
                 // A failed or refused connect lands in the catch, which waits 1500 ms before
                 // retrying. Cancelling during that wait ends the loop.
                 await tcp.ConnectAsync(host, port, ct).ConfigureAwait(false);
-                connected = true;
                 StatusText = $"Connected to MAME / Supermodel ({host}:{port})";
 
                 var stream = tcp.GetStream();
@@ -115,7 +114,10 @@ public sealed partial class EmulatorOutputBridge : IDisposable
 
                 while (!ct.IsCancellationRequested)
                 {
-                    int bytesRead = await stream.ReadAsync(rxBuf.AsMemory(0, rxBuf.Length), ct).ConfigureAwait(false);
+                    int bytesRead;
+                    // A socket error ends the link as an orderly close does, output reset included.
+                    try { bytesRead = await stream.ReadAsync(rxBuf.AsMemory(0, rxBuf.Length), ct).ConfigureAwait(false); }
+                    catch (IOException) when (!ct.IsCancellationRequested) { break; }
                     // Zero bytes means an orderly close, which falls through to the output reset
                     // and a reconnect.
                     if (bytesRead <= 0) break; // Connection closed
@@ -157,12 +159,6 @@ public sealed partial class EmulatorOutputBridge : IDisposable
             }
             catch
             {
-                // A link dropped by a socket error clears the outputs as an orderly close does.
-                if (connected && !ct.IsCancellationRequested)
-                {
-                    ResetOutputs("TCP Disconnected (All Outputs Safe-Off)");
-                    StatusText = $"Waiting for MAME / Supermodel ({host}:{port})...";
-                }
                 // Reconnect with backoff
                 try { await Task.Delay(1500, ct).ConfigureAwait(false); } catch { break; }
             }
