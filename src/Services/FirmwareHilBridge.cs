@@ -141,7 +141,7 @@ public sealed class FirmwareHilBridge
 
         // MainWindow's AxisNames order: CH0 gas, CH1 brake, CH2 wheel, CH3 force (yoke pitch),
         // CH4-CH7 at centre. A cut wire drops its channel from the connected mask.
-        ushort[] potMv = { MapPedalToUs(gas), MapPedalToUs(brake), MapSteeringToUs(steering), MapSteeringToUs(force), 2500, 2500, 2500, 2500 };
+        ushort[] potMv = { MapPedalToMv(gas), MapPedalToMv(brake), MapSteeringToMv(steering), MapSteeringToMv(force), 2500, 2500, 2500, 2500 };
         byte potConnected = (byte)~((cutGas ? 1 : 0) | (cutBrake ? 2 : 0) | (cutWheel ? 4 : 0));
 
         // Bit i is MainWindow's SwitchLabels[i]. Low gear grounds GEAR, and the H-gate grounds
@@ -188,11 +188,11 @@ public sealed class FirmwareHilBridge
         ActivePinTraceSummary = $"ADAPTER 0x{adapter:X} | OPTO GND 0x{mask & 0xFF:X2} | EXP GND 0x{mask:X5} | COIN2 {(coin2 ? 1 : 0)} | POT mV {string.Join(" ", potMv)} (0x{potConnected:X2}) | JVS {(jvsPlugged ? "ON" : "OFF")}";
     }
 
-    // --- HID Blueprint Math Helpers ---
-    internal static ushort MapSteeringToUs(double v) => (ushort)Math.Clamp((int)Math.Round(2500 + (v * 2050)), 420, 4580);
+    // Rig control positions as pot wiper voltages in mV on the 5 V harness.
+    internal static ushort MapSteeringToMv(double v) => (ushort)Math.Clamp((int)Math.Round(2500 + (v * 2050)), 420, 4580);
     /// <summary>
     /// Clamped to 100..4560. For example, v = 0 gives 100, v = 0.5 gives 2330, and v = 1 or more
     /// gives 4560.
     /// </summary>
-    internal static ushort MapPedalToUs(double v) => (ushort)Math.Clamp((int)Math.Round(100 + (v * 4460)), 100, 4560);
+    internal static ushort MapPedalToMv(double v) => (ushort)Math.Clamp((int)Math.Round(100 + (v * 4460)), 100, 4560);
 }
