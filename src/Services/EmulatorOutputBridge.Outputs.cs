@@ -68,7 +68,7 @@ public sealed partial class EmulatorOutputBridge
                 {
                     if (target == FfbTarget) _ffbByte = (byte)value;
                     else if (target == ShakerTarget) _shakerPwm = value != 0 ? (byte)0xFF : (byte)0;
-                    else Fire(target, value != 0);
+                    else SetOutputBit(target, value != 0);
                 }
                 OnTelemetryEvent?.Invoke(_lampMask, _shakerPwm, _ffbByte, message);
                 return;

@@ -79,7 +79,7 @@ public sealed partial class EmulatorOutputBridge : IDisposable
     /// Only indices 0 to 15 fit the 16-bit mask, and 16 to 31 vanish in the ushort cast. For
     /// example, bitIndex 3 sets or clears 0x0008.
     /// </summary>
-    private void Fire(int bitIndex, bool state)
+    private void SetOutputBit(int bitIndex, bool state)
     {
         if (state)
         {
