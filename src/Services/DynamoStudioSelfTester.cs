@@ -360,15 +360,15 @@ namespace DynamoStudio.Services
                 hil.SendHostCommand(14, 1, 0, 0, 0, 8, 1, 0); // prof = 8 (Cave)
                 // The 15734 Hz sync set above applies to the autofire frames below.
                 hil.StepVirtualCabinet(7, 0, 0, 0, 0, false, false, false, false, false, false, false, false, false, false, false, false, 0, false, false, false, false, false, false, false, false, false, false, false, 20, state);
-                int outs1000ms = 0;
+                int laserOnFrames = 0;
                 // Four 17 ms frames take about 68 ms. Holding button 1 must keep bit 12 (0x1000)
                 // on in every frame.
                 for (int f = 0; f < 4; f++)
                 {
                     hil.StepVirtualCabinet(7, 0, 0, 0, 0, false, false, false, false, false, false, false, false, true, false, false, false, 0, false, false, false, false, false, false, false, false, false, false, false, 17, state);
-                    if ((state.HidButtons & 0x1000U) != 0) outs1000ms++;
+                    if ((state.HidButtons & 0x1000U) != 0) laserOnFrames++;
                 }
-                if (outs1000ms != 4) throw new InvalidOperationException($"Cave continuous Laser (Btn1) dropped frames: on={outs1000ms}/4");
+                if (laserOnFrames != 4) throw new InvalidOperationException($"Cave continuous Laser (Btn1) dropped frames: on={laserOnFrames}/4");
 
                 // 2. 30Hz Synchronized Autofire (Shot 1)
                 int outsOnCount = 0, outsOffCount = 0;
@@ -404,8 +404,8 @@ namespace DynamoStudio.Services
                 var tate1 = EmulatorConfigGenerator.ComputeTateOrientation(-0.98, 0.05);
                 var nfcEntry = EmulatorConfigGenerator.FormatNfcLeaderboardEntry(0x04A2B3C4D5E6F7UL, "ace", "ddp3", 98450200, 14);
                 // The initials "ace" must come out uppercased, while "ddp3" is kept as given.
-                if (tate1.Item1 != "TATE_CCW_90" || tate1.Item2 != "-rol" || !nfcEntry.Contains(",ACE,ddp3,98450200,14")) 
-                    throw new InvalidOperationException($"TATE / NFC helper mismatch: tate={tate1.Item1} nfc={nfcEntry}");
+                if (tate1.Orientation != "TATE_CCW_90" || tate1.MameRotateArgs != "-rol" || !nfcEntry.Contains(",ACE,ddp3,98450200,14")) 
+                    throw new InvalidOperationException($"TATE / NFC helper mismatch: tate={tate1.Orientation} nfc={nfcEntry}");
 
                 sb.AppendLine($"  [PASS] T3.8 v3.4 Collector & Venue Suite Verified (Sync Autofire {outsOnCount}/{outsOffCount}, Lockout, ADC7 Nintendo ID=17, {hil.LastScanLatencyUs}us Scan, TATE & NFC)");
 
