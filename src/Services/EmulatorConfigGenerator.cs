@@ -806,8 +806,6 @@ if ($EnableKiosk) {
 ";
         }
 
-        // --- C# EQUIVALENT FUNCTIONS FOR ADAPTER BOARD TATE ORIENTATION & INTERLEAVED CARD 4KB ODD-BYTE SYNC BYTE MAPPING ---
-
         public static (string Orientation, string MameRotateArgs, int ScreenRotation) ComputeTateOrientation(double accelXg, double accelYg)
         {
             // A screen counts as rotated only when the X reading is strictly larger in magnitude
@@ -875,7 +873,6 @@ if ($EnableKiosk) {
         {
             // A new byte array is already all zero, so every byte not written below stays 0x00.
             byte[] sram = new byte[2048];
-            Array.Fill(sram, (byte)0);
 
             // Byte 0..1: 0x80, 0x4E ('N')
             // Byte 2..3: 0x45, 0x4F ('E', 'O')
@@ -890,7 +887,7 @@ if ($EnableKiosk) {
             // space-padded and longer names are cut. ASCII encoding yields one byte per character,
             // so the result always fills bytes 16..31 exactly, with characters outside ASCII
             // written as '?'. A null ownerName throws before anything is copied.
-            System.Text.Encoding.ASCII.GetBytes(paddedName).AsSpan(0).CopyTo(sram.AsSpan(16, 16));
+            System.Text.Encoding.ASCII.GetBytes(paddedName).CopyTo(sram.AsSpan(16, 16));
 
             // The result is always exactly 2048 bytes: the signature at 0..9 and the owner name at
             // 16..31.
